@@ -1,0 +1,23 @@
+using System;
+using System.Globalization;
+
+namespace Lotus
+{
+  class Lotus_ComponentProperties
+  {
+    public Lotus_ComponentProperties()
+    {
+    }
+
+    public bool isValid()
+    {
+      DateTime trialBeginning = DateTime.ParseExact("06/30/2030", "MM/dd/yyyy", CultureInfo.InvariantCulture);
+      DateTime today = DateTime.Today;
+      if (trialBeginning < today)
+      {
+        return false;
+      }
+      return true;
+    }
+  }
+}
