@@ -417,7 +417,7 @@ namespace Lotus
           double nom = (prod2 - 1) * (Vector3d.Multiply(R, R) - Vector3d.Multiply(R2, R2)); // Compute ruling length
           nom += 2 * (Vector3d.Multiply(midaxis3D, R) - Vector3d.Multiply(midaxis2D, R2));
 
-          double den = (prod2 - 1) * (Vector3d.Multiply(R, tmpVec) - Vector3d.Multiply(R2, tmpVec2));
+          double den = 2 * (prod2 - 1) * (Vector3d.Multiply(R, tmpVec) - Vector3d.Multiply(R2, tmpVec2));
           den += 2 * (Vector3d.Multiply(midaxis3D, tmpVec) - Vector3d.Multiply(midaxis2D, tmpVec2));
 
           length[i] = -nom / den; // New 3D ruling length

@@ -606,7 +606,7 @@ namespace Lotus
 
             //Visualization of the planes
             pts.Add(ccDevSrf.samplePoints3D[offset + 1]);
-            pts.Add(ccDevSrf.samplePoints3D[offset + 1] + ccDevSrf.samplePoints3D[offset + 1 + ccsamples] - ccDevSrf.samplePoints3D[offset + 1]);
+            pts.Add(ccDevSrf.samplePoints3D[offset + 1] + (ccDevSrf.samplePoints3D[offset + 1 + ccsamples] - ccDevSrf.samplePoints3D[offset + 1]));
             pts.Add(ccDevSrf.samplePoints3D[offset + 1] + N);
             pts.Add(p3pts[offset]);
             //No update for the sign of P3

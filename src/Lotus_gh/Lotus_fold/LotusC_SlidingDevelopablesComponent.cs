@@ -2,7 +2,6 @@ using System;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 using System.Drawing;
-using Grasshopper.Kernel.Types;
 using Lotus;
 
 namespace Lotus

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Plankton;//http://plankton.codeplex.com/
-using Grasshopper;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 

@@ -10,7 +10,6 @@ using Grasshopper.Kernel;
 using Rhino.Geometry;
 using Plankton;
 using PlanktonGh;
-using Rhino.DocObjects;
 using System.Drawing;
 using Lotus.Properties;
 using Rhino.Geometry.Intersect;
@@ -634,7 +633,7 @@ namespace Lotus.DiscrConstAngle
                     }
                 }
             }
-            else
+            else if (!circcase)
             {
                 for (var i = 0; i < nVertices; i++)
                 {

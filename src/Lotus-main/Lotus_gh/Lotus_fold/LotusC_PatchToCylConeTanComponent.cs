@@ -1,14 +1,9 @@
 using System;
 using Lotus;
 
-using Grasshopper;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 using System.Drawing;
-using Grasshopper.Kernel.Types;
-using Grasshopper.Kernel.Geometry;
-using Grasshopper.Kernel.Parameters;
-using Grasshopper.Kernel.Special;
 
 namespace Lotus
 {
