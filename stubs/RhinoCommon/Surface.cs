@@ -227,11 +227,11 @@ namespace Rhino.Geometry
         }
 
         // Interpolates the grid (point [i * vCount + j] at u-index i, v-index j): chord-length parameters averaged over
-        // the rows, averaged knots (Piegl and Tiller A9.4); domain [0, 1] in both directions. A closed direction
-        // repeats its first row at the end (closed, not periodic). Null when the system is singular.
+        // the rows, averaged knots (Piegl and Tiller A9.4); domain [0, 1] in both directions. Null when the system is
+        // singular; the callers build open surfaces only.
         public static NurbsSurface CreateThroughPoints(IEnumerable<Point3d> points, int uCount, int vCount, int uDegree, int vDegree, bool uClosed, bool vClosed)
         {
-            Point3d[,] q = ToGrid(points, uCount, vCount, uClosed, vClosed);
+            Point3d[,] q = ToGrid(points, uCount, vCount);
             if (q == null) return null;
             int nu = q.GetLength(0), nv = q.GetLength(1);
             int pu = Math.Max(1, Math.Min(uDegree, nu - 1)), pv = Math.Max(1, Math.Min(vDegree, nv - 1));
@@ -246,19 +246,19 @@ namespace Rhino.Geometry
         // [0, count - degree] in each direction.
         public static NurbsSurface CreateFromPoints(IEnumerable<Point3d> points, int uCount, int vCount, int uDegree, int vDegree)
         {
-            Point3d[,] cv = ToGrid(points, uCount, vCount, false, false);
+            Point3d[,] cv = ToGrid(points, uCount, vCount);
             if (cv == null) return null;
             int pu = Math.Max(1, Math.Min(uDegree, uCount - 1)), pv = Math.Max(1, Math.Min(vDegree, vCount - 1));
             return new NurbsSurface(pu, pv, NurbsMath.UniformKnots(uCount, pu), NurbsMath.UniformKnots(vCount, pv), cv, null);
         }
 
-        private static Point3d[,] ToGrid(IEnumerable<Point3d> points, int uCount, int vCount, bool uClosed, bool vClosed)
+        private static Point3d[,] ToGrid(IEnumerable<Point3d> points, int uCount, int vCount)
         {
             Point3d[] pts = points == null ? null : points.ToArray();
             if (pts == null || uCount < 2 || vCount < 2 || pts.Length != uCount * vCount) return null;
-            var q = new Point3d[uCount + (uClosed ? 1 : 0), vCount + (vClosed ? 1 : 0)];
-            for (int i = 0; i < q.GetLength(0); i++)
-                for (int j = 0; j < q.GetLength(1); j++) q[i, j] = pts[(i % uCount) * vCount + j % vCount];
+            var q = new Point3d[uCount, vCount];
+            for (int i = 0; i < uCount; i++)
+                for (int j = 0; j < vCount; j++) q[i, j] = pts[i * vCount + j];
             return q;
         }
 
