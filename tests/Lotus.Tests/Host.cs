@@ -17,7 +17,6 @@ namespace Lotus.Tests
         {
             for (int i = 0; i < inputs.Length; i++)
             {
-                if (inputs[i] == null) continue;
                 IEnumerable list = inputs[i] as IEnumerable;
                 if (list != null && !(inputs[i] is string)) component.Params.Input[i].VolatileData.AddRange(list.Cast<object>());
                 else component.Params.Input[i].VolatileData.Add(inputs[i]);

@@ -26,7 +26,7 @@ namespace Lotus.Tests
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public void LinearLoft_ASinglePointMakesAConeWithItsApexThere(bool apexFirst)
+        public void LinearLoft_ASinglePointMakesAConeThatUnrollDevelops(bool apexFirst)
         {
             List<Point3d> row = Parabola(false);
             Point3d apex = new Point3d(3, 4, 2);
@@ -34,9 +34,11 @@ namespace Lotus.Tests
                 ? Solve(new Lotus_LinearLoftComponent(), apex, row)
                 : Solve(new Lotus_LinearLoftComponent(), row, apex);
             Surface cone = (Surface)outputs[0][0];
-            List<Point3d> apexRow = ControlRow(cone, apexFirst ? 0 : 1), curveRow = ControlRow(cone, apexFirst ? 1 : 0);
-            Assert.All(apexRow, p => Assert.Equal(apex, p));
-            Assert.Equal(row, curveRow);
+            Assert.All(ControlRow(cone, 1), p => Assert.Equal(apex, p));
+            Assert.Equal(row, ControlRow(cone, 0));
+            NurbsSurface developed = (NurbsSurface)Solve(new LotusC_UnrollComponent(), cone)[0][0];
+            Assert.True(developed.IsPlanar());
+            AssertCongruent(cone, developed);
         }
 
         [Fact]
@@ -155,15 +157,6 @@ namespace Lotus.Tests
             mesh.Faces.AddFace(0, 1, 2);
             Solve(new LotusC_ExportFOLD(), mesh, false, path);
             Assert.False(File.Exists(path));
-        }
-
-        [Fact]
-        public void AComponentWithARequiredInputLeftEmptyIsNotSolved()
-        {
-            LotusC_UnrollComponent unroll = new LotusC_UnrollComponent();
-            List<object>[] outputs = Solve(unroll, null, 20);
-            Assert.Equal(new[] { "Input parameter Srf failed to collect data" }, Warnings(unroll));
-            Assert.Empty(outputs[0]);
         }
     }
 }

@@ -75,7 +75,7 @@ namespace Lotus_release
 
                     loftSrf = Surface.CreateExtrusionToPoint(crv1, ptsA[0]);
                 }
-                if (ptsB.Count == 1)
+                else if (ptsB.Count == 1)
                 {
                     Curve crv1 = Curve.CreateControlPointCurve(ptsA, 1);
                     loftSrf = Surface.CreateExtrusionToPoint(crv1, ptsB[0]);
