@@ -241,7 +241,7 @@ namespace Lotus
             }
 
             int idx_assumed = 0;
-            while (param[idx_assumed + 1] < u && idx_assumed < nsamples - 1)
+            while (idx_assumed < nsamples - 2 && param[idx_assumed + 1] < u)
                 idx_assumed++;
 
             Point3d pointFloor3D = inputSrf.PointAt(u, side);
@@ -427,7 +427,7 @@ namespace Lotus
 
             samplePoints2D[1] = p3;
             samplePoints2D[nsamples + 1] = p4;
-            samplePoints2D[nsamples + 1].Z = 0;
+            samplePoints2D[nsamples].Z = 0;
 
             for (int i = 1; i < nsamples - 1; i++)
             {
@@ -454,7 +454,10 @@ namespace Lotus
             srf2D = NurbsSurface.CreateThroughPoints(samplePoints2D, 2, nsamples, 1, this.srfDegree, false, false);
 
             if (srf2D == null)
+            {
                 RhinoApp.WriteLine("Something wrong");
+                return null;
+            }
             srf2D = (NurbsSurface)srf2D.Transpose();
 
 

@@ -81,6 +81,7 @@ namespace Lotus.Tests
             NurbsSurface bent = (NurbsSurface)Solve(new LotusC_SlidingDevelopablesComponent(), planar, new Point3d(2.5, 1.5, 0.8))[0][0];
             Assert.False(bent.IsPlanar());
             AssertCongruent(planar, bent);
+            Assert.Equal(ControlRow(Patch(true), 0), ControlRow(planar, 0));
         }
 
         [Fact]
@@ -162,19 +163,24 @@ namespace Lotus.Tests
             mesh.Faces.AddFace(1, 3, 2);
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".fold");
             Solve(new LotusC_ExportFOLD(), mesh, true, path);
+            Solve(new LotusC_ExportFOLD(), mesh, true, path);
             string fold = string.Concat(File.ReadAllText(path).Where(ch => !char.IsWhiteSpace(ch)));
             File.Delete(path);
             Assert.Contains("\"vertices_coords\":[[0,0,0],[1,0,0],[0,1,0],[1,1,1]]", fold);
             Assert.Contains("\"faces_vertices\":[[0,1,2],[1,3,2]]", fold);
             Assert.Contains("\"edges_vertices\":[[0,1],[1,2],[2,0],[1,3],[3,2]]", fold);
             Assert.Contains("\"edges_assignment\":[\"B\",\"V\",\"B\",\"B\",\"B\"]", fold);
+            Assert.Equal(fold.IndexOf("file_spec"), fold.LastIndexOf("file_spec")); // a second export replaces the first
         }
 
-        [Fact]
-        public void FoldCylCone2_FoldsIntoSeveralCylindersFromAScript()
+        // The input points in the first segment, or in the second, so that the first is folded from its far end.
+        [Theory]
+        [InlineData(1.0, 2.5)]
+        [InlineData(4.0, 5.5)]
+        public void FoldCylCone2_FoldsIntoSeveralCylindersFromAScript(double at1, double at2)
         {
             Lotus_FoldCylCone2 fold = new Lotus_FoldCylCone2(patch, false, 2, 20, new List<double> { 0, 0.2 });
-            Assert.True(fold.setInput(patch.PointAt(0.5, 1), patch.PointAt(0.5, 2.5), v));
+            Assert.True(fold.setInput(patch.PointAt(0.5, at1), patch.PointAt(0.5, at2), v));
             Assert.True(fold.computeSurfacesMultiple(false));
             Assert.Equal(2, fold.srfs3D.Count);
             for (int k = 0; k < 2; k++) AssertCongruent(fold.srfs3D[k], fold.srfs2D[k]);

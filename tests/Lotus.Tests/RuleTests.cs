@@ -105,6 +105,29 @@ namespace Lotus.Tests
             Assert.True(rulings > 2);
         }
 
+        // A cylinder patch develops with its rows parallel to x, so both points unroll to one y.
+        [Fact]
+        public void FoldCylCone2_FoldsIntoACylinderThroughTwoPointsOfAStraightDevelopedRow()
+        {
+            List<Point3d> row = Parabola(false);
+            NurbsSurface cylinder = Loft(row, row.Select(p => p + new Vector3d(0, 3, 0)).ToList());
+            Lotus_FoldCylCone2 fold = new Lotus_FoldCylCone2(cylinder, false, 2, 20, new List<double>());
+            Point3d apex = new Point3d(2, 2, 3);
+            Assert.True(fold.setInput(row[1], row[2], apex));
+            Assert.Equal(apex.DistanceTo(row[1]), fold.pts2D[2].DistanceTo(fold.pts2D[0]), 1e-9);
+            Assert.True(fold.computeSurfacesMultiple(false));
+            for (int k = 0; k < 2; k++) AssertCongruent(fold.srfs3D[k], fold.srfs2D[k]);
+        }
+
+        // The offset crease starts on the ruling nearest P1 and needs the next one, so never on the last ruling.
+        [Fact]
+        public void FoldCylCone_OffsetCreaseFromP1OnTheLastRuling()
+        {
+            Lotus_FoldCylCone fold = new Lotus_FoldCylCone(patch, false, 20);
+            Assert.True(fold.setInput(patch.PointAt(0.5, 6), 0.5, v));
+            Assert.True(fold.computeSurfaces(false, new Vector3d(0, 0, 1), 0.1));
+        }
+
         [Theory]
         [InlineData(1.0, 0.0, "vectors too close")]
         [InlineData(0.1, 0.1, "no solution exists")]
@@ -128,21 +151,25 @@ namespace Lotus.Tests
         }
 
         [Theory]
-        [InlineData(0.5, new[] { 0.8, 0.4, 0.0, -0.4, -0.8 }, "Development overlaps. Try increasing distances or decreasing parameter magnitutes.")]
-        [InlineData(3.0, new[] { -0.8, -0.4, 0.0, 0.4, 0.8 }, "Foldratio too large.")]
-        public void DiscreteConicCreases_ReportsOverlapsAndTooLargeFoldratios(double foldratio, double[] parameters, string error)
+        [InlineData(0.5, 0.5, new[] { 0.8, 0.4, 0.0, -0.4, -0.8 }, "Development overlaps. Try increasing distances or decreasing parameter magnitutes.")]
+        [InlineData(0.5, 3.0, new[] { -0.8, -0.4, 0.0, 0.4, 0.8 }, "Foldratio too large.")]
+        [InlineData(1.0, 2.0, new[] { -0.8, -0.4, 0.0, 0.4, 0.8 }, "Foldratio too large.")]
+        public void DiscreteConicCreases_ReportsOverlapsAndTooLargeFoldratios(double e, double foldratio, double[] parameters, string error)
         {
             DCA_ComponentNew dca = new DCA_ComponentNew();
-            List<object>[] outputs = Solve(dca, 0.5, 2.0, new[] { 1, 1 }, new[] { 1.5, 1.5 }, false, parameters, 0.5, 0.5, foldratio);
+            List<object>[] outputs = Solve(dca, e, 2.0, new[] { 1, 1 }, new[] { 1.5, 1.5 }, false, parameters, 0.5, 0.5, foldratio);
             Assert.Contains(error, Errors(dca));
             Assert.IsType<Mesh>(outputs[0].Single());
         }
 
-        [Fact]
-        public void DiscreteConicCreases_FoldsConcentricCirclesRigidly()
+        // Concentric circles; an inscribed ellipse whose repeated parameter gives two vertices in one direction.
+        [Theory]
+        [InlineData(0.0, 2.0, new[] { -0.8, -0.4, 0.0, 0.4, 0.8 }, 1.0)]
+        [InlineData(-0.5, -2.0, new[] { -0.8, -0.4, -0.4, 0.0, 0.4, 0.8 }, 0.5)]
+        public void DiscreteConicCreases_FoldsInscribedCirclesAndRepeatedSamplesRigidly(double e, double a, double[] parameters, double width)
         {
-            List<object>[] outputs = Solve(new DCA_ComponentNew(), 0.0, 2.0, new[] { 1, 1 }, new[] { 1.5, 1.5 }, true,
-                new[] { -0.8, -0.4, 0.0, 0.4, 0.8 }, 1.0, 1.0, 0.5);
+            List<object>[] outputs = Solve(new DCA_ComponentNew(), e, a, new[] { 1, 1 }, new[] { 1.5, 1.5 }, true,
+                parameters, width, width, 0.5);
             AssertRigidlyFolded((Mesh)outputs[0][0], (Mesh)outputs[1][0]);
         }
 

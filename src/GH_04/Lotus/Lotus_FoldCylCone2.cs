@@ -50,6 +50,7 @@ namespace Lotus
     private Vector3d[] rulingDirectionA;
     private Vector3d[] rulingDirectionA_2D;
     private int nCylCone = 1;
+    private bool unrolled; // false when the surface could not be unrolled
 
     /** Constructor initializes the lists and unrolls the surface. */
     public Lotus_FoldCylCone2(NurbsSurface srf, bool intoCone, int nCylCone, int nsamples, List<double> rotangles)
@@ -67,13 +68,14 @@ namespace Lotus
       this.rotangles = rotangles;
       this.rulingBreaks = new List<Line>();
 
-      prepareAndUnrollSurface(nsamples);
+      unrolled = prepareAndUnrollSurface(nsamples);
     }
 
 
     /** Provide input points with associated surface tangents. */
     public bool setInput(Point3d pt1t, Point3d pt2t, Point3d pt3)
     {
+      if (!unrolled) return false;
       double s, t, u, v;
 
 
@@ -147,17 +149,17 @@ namespace Lotus
         double d3 = ((pt3 - pt1)).Length;
         double d21 = Vector3d.Multiply(dB, (pt3 - pt2));
 
-        double root = (pt12D.Y - pt22D.Y) * (pt12D.Y - pt22D.Y) * (Vector3d.Multiply(pt12D - pt22D, (pt12D - pt22D)) - (d3 - d21) * (d3 - d21));
+        double root = Vector3d.Multiply(pt12D - pt22D, (pt12D - pt22D)) - (d3 - d21) * (d3 - d21);
         if (root < 0)
         {
           RhinoApp.WriteLine("Error: Cylinder ruling direction not found.");
           return false;
         }
         double _dsqn = Vector3d.Multiply(pt12D - pt22D, (pt12D - pt22D));
-        double alpha2 = Math.Atan2((-(d3 - d21) * (pt12D.Y - pt22D.Y) * (pt12D.Y - pt22D.Y) + (pt12D.X - pt22D.X) * Math.Sqrt(root)) / (pt12D.Y - pt22D.Y) / _dsqn,
-            -((d3 - d21) * (pt12D.X - pt22D.X) + Math.Sqrt(root)) / _dsqn);
-        double alpha3 = Math.Atan2((-(d3 - d21) * (pt12D.Y - pt22D.Y) * (pt12D.Y - pt22D.Y) - (pt12D.X - pt22D.X) * Math.Sqrt(root)) / (pt12D.Y - pt22D.Y) / _dsqn,
-            (-(d3 - d21) * (pt12D.X - pt22D.X) + Math.Sqrt(root)) / _dsqn);
+        double alpha2 = Math.Atan2((-(d3 - d21) * (pt12D.Y - pt22D.Y) + (pt12D.X - pt22D.X) * Math.Sqrt(root)) / _dsqn,
+            -((d3 - d21) * (pt12D.X - pt22D.X) + (pt12D.Y - pt22D.Y) * Math.Sqrt(root)) / _dsqn);
+        double alpha3 = Math.Atan2((-(d3 - d21) * (pt12D.Y - pt22D.Y) - (pt12D.X - pt22D.X) * Math.Sqrt(root)) / _dsqn,
+            (-(d3 - d21) * (pt12D.X - pt22D.X) + (pt12D.Y - pt22D.Y) * Math.Sqrt(root)) / _dsqn);
 
         Vector3d v2 = new Vector3d(Math.Cos(alpha2), Math.Sin(alpha2), 0);
         Vector3d v3 = new Vector3d(Math.Cos(alpha3), Math.Sin(alpha3), 0);
@@ -180,6 +182,7 @@ namespace Lotus
     /** Provide input boundary points with angle. */
     public bool setInput(Point3d pt1, double angle1, Point3d pt3)
     {
+      if (!unrolled) return false;
       this.pt1 = pt1;
       this.pt3 = pt3;
       this.tangents = new List<Line>();
@@ -228,7 +231,7 @@ namespace Lotus
 
 
       // Evaluate the input point on the 2D unrolled surface 
-      int i = 0; while (ccDevSrf.param[i] < u && i < ccDevSrf.param.Length)
+      int i = 0; while (i < ccDevSrf.param.Length - 1 && ccDevSrf.param[i] < u)
       {
         ++i;
 
@@ -378,22 +381,26 @@ namespace Lotus
       RhinoApp.WriteLine("idx {0}", s);
 
 
-      for (int j = s; j < nCylCone; j++)
+      // The input point's segment and those after it, then those before it, backwards.
+      for (int k = s; k < nCylCone + s; k++)
       {
+        int j = k < nCylCone ? k : nCylCone + s - 1 - k;
+        int b = k < nCylCone ? j + 1 : j; // the segment's break away from the input point
+
         // Get current ruling direciton to intersect.
-        Vector3d currentRulingDir3D = ccDevSrf.samplePoints3D[idx_breaks[j + 1]] - currentPt3D;
-        Vector3d currentNormal = srf.NormalAt(ccDevSrf.param[idx_breaks[j + 1]], .5);
+        Vector3d currentRulingDir3D = ccDevSrf.samplePoints3D[idx_breaks[b]] - currentPt3D;
+        Vector3d currentNormal = srf.NormalAt(ccDevSrf.param[idx_breaks[b]], .5);
 
-        pts.Add(srf.PointAt(ccDevSrf.param[idx_breaks[j + 1]], .5));
-        Vector3d binormal = Vector3d.CrossProduct(rulingDirectionA[idx_breaks[j + 1]], currentNormal);
+        pts.Add(srf.PointAt(ccDevSrf.param[idx_breaks[b]], .5));
+        Vector3d binormal = Vector3d.CrossProduct(rulingDirectionA[idx_breaks[b]], currentNormal);
 
-        if (rotangles.Count > (j + 1))
+        if (rotangles.Count > b)
         {
-          binormal.Transform(Rhino.Geometry.Transform.Rotation(rotangles[j + 1],
-             rulingDirectionA[idx_breaks[j + 1]], new Rhino.Geometry.Point3d(0, 0, 0)));
+          binormal.Transform(Rhino.Geometry.Transform.Rotation(rotangles[b],
+             rulingDirectionA[idx_breaks[b]], new Rhino.Geometry.Point3d(0, 0, 0)));
         }
 
-        pts.Add(srf.PointAt(ccDevSrf.param[idx_breaks[j + 1]], .5) + binormal);
+        pts.Add(srf.PointAt(ccDevSrf.param[idx_breaks[b]], .5) + binormal);
 
         double prod2 = Vector3d.Multiply(-lastMidaxis3D + currentRulingDir3D, binormal)
           / Vector3d.Multiply(currentRulingDir3D, binormal);   // Compute new S
@@ -427,6 +434,8 @@ namespace Lotus
 
           pnts3D_orig[i] = prod2 * (pnts3D_orig[ccsamples + i] - currentPt3D) + midaxis3D + currentPt3D;
           pnts2D_orig[i] = prod2 * (pnts2D_orig[ccsamples + i] - currentPt2D) + midaxis2D + currentPt2D;
+          cccontrolPoints[i] = pnts3D_orig[ccsamples + i];
+          cccontrolPoints2D[i] = pnts2D_orig[ccsamples + i];
 
 
           // These are for debug
@@ -436,16 +445,17 @@ namespace Lotus
           pnts2D[ccsamples + i] = ccDevSrf.samplePoints2D[i];
         }
 
-        // Update offset vectors for next iteration.
-        lastMidaxis3D = pnts3D_orig[idx_breaks[j + 1]] - pnts3D_orig[ccsamples + idx_breaks[j + 1]];
-        lastMidaxis2D = pnts2D_orig[idx_breaks[j + 1]] - pnts2D_orig[ccsamples + idx_breaks[j + 1]];
-        currentPt3D = pnts3D_orig[ccsamples + idx_breaks[j + 1]];
-        currentPt2D = pnts2D_orig[ccsamples + idx_breaks[j + 1]];
+        // Update offset vectors for next iteration: at the far break, or after the last segment at the input point's segment start.
+        int next = k == nCylCone - 1 ? idx_breaks[s] : idx_breaks[b];
+        lastMidaxis3D = pnts3D_orig[next] - pnts3D_orig[ccsamples + next];
+        lastMidaxis2D = pnts2D_orig[next] - pnts2D_orig[ccsamples + next];
+        currentPt3D = pnts3D_orig[ccsamples + next];
+        currentPt2D = pnts2D_orig[ccsamples + next];
 
-        rulingBreaks.Add(new Line(pnts3D_orig[idx_breaks[j + 1]], pnts3D_orig[ccsamples + idx_breaks[j + 1]]));
-        rulingBreaks.Add(new Line(pnts3D[idx_breaks[j + 1]], pnts3D[ccsamples + idx_breaks[j + 1]]));
-        rulingBreaks.Add(new Line(pnts2D_orig[idx_breaks[j + 1]], pnts2D_orig[ccsamples + idx_breaks[j + 1]]));
-        rulingBreaks.Add(new Line(pnts2D[idx_breaks[j + 1]], pnts2D[ccsamples + idx_breaks[j + 1]]));
+        rulingBreaks.Add(new Line(pnts3D_orig[idx_breaks[b]], pnts3D_orig[ccsamples + idx_breaks[b]]));
+        rulingBreaks.Add(new Line(pnts3D[idx_breaks[b]], pnts3D[ccsamples + idx_breaks[b]]));
+        rulingBreaks.Add(new Line(pnts2D_orig[idx_breaks[b]], pnts2D_orig[ccsamples + idx_breaks[b]]));
+        rulingBreaks.Add(new Line(pnts2D[idx_breaks[b]], pnts2D[ccsamples + idx_breaks[b]]));
       }
 
       double r = 0;

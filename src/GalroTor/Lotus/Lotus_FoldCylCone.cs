@@ -39,6 +39,7 @@ namespace Lotus
 
         // Plane normals for unrolled curves
         Vector3d[] planeNormals;
+        bool unrolled; // false when the surface could not be unrolled
 
         /// <summary>
         /// Constructor
@@ -54,7 +55,7 @@ namespace Lotus
             pts = new List<Point3d>();
             srfs3D = new List<Surface>();
             srfs2D = new List<Surface>();
-            prepareAndUnrollSurface(nsamples);
+            unrolled = prepareAndUnrollSurface(nsamples);
 
         }
 
@@ -66,6 +67,7 @@ namespace Lotus
         /// <param name="pt3">Point 3, acts as a closed point</param>
         /// <returns></returns>
         public bool setInput(Point3d pt1t, Point3d pt2t, Point3d pt3) {
+            if (!unrolled) return false;
 
             double u1, v1, u2, v2;
 
@@ -140,16 +142,16 @@ namespace Lotus
                 double t = Vector3d.Multiply(dB, pt3 - pt2);//dot product of the direction vector and the inverse extension vector of p2p3
 
                 //We have two triangles, and angle A is the same. Here we use triangle side rule to compute the lengths. Cosine rule may also be used.  
-                double det_B = (pt12D.Y - pt22D.Y) * (pt12D.Y - pt22D.Y) * (Vector3d.Multiply(pt12D - pt22D, pt12D - pt22D) - (u - t) * (u - t));
+                double det_B = Vector3d.Multiply(pt12D - pt22D, pt12D - pt22D) - (u - t) * (u - t);
                 if (det_B < 0) {
                     RhinoApp.WriteLine("Error: Cylinder ruling direction not found.");
                     return false;
                 }
                 double H = Vector3d.Multiply(pt12D - pt22D, pt12D - pt22D);
-                double A1 = Math.Atan2(((-1) * (u - t) * (pt12D.Y - pt22D.Y) * (pt12D.Y - pt22D.Y) + (pt12D.X - pt22D.X) * Math.Sqrt(det_B)) / (pt12D.Y - pt22D.Y) / H,
-                                        ((-1) * ((u - t) * (pt12D.X - pt22D.X) + Math.Sqrt(det_B))) / H);
-                double A2 = Math.Atan2(((-1) * (u - t) * (pt12D.Y - pt22D.Y) * (pt12D.Y - pt22D.Y) - (pt12D.X - pt22D.X) * Math.Sqrt(det_B)) / (pt12D.Y - pt22D.Y) / H,
-                                        ((-1) * (u - t) * (pt12D.X - pt22D.X) + Math.Sqrt(det_B)) / H);
+                double A1 = Math.Atan2(((-1) * (u - t) * (pt12D.Y - pt22D.Y) + (pt12D.X - pt22D.X) * Math.Sqrt(det_B)) / H,
+                                        ((-1) * ((u - t) * (pt12D.X - pt22D.X) + (pt12D.Y - pt22D.Y) * Math.Sqrt(det_B))) / H);
+                double A2 = Math.Atan2(((-1) * (u - t) * (pt12D.Y - pt22D.Y) - (pt12D.X - pt22D.X) * Math.Sqrt(det_B)) / H,
+                                        ((-1) * (u - t) * (pt12D.X - pt22D.X) + (pt12D.Y - pt22D.Y) * Math.Sqrt(det_B)) / H);
                 Vector3d dB_1 = new Vector3d(Math.Cos(A1), Math.Sin(A1), 0);
                 Vector3d dB_2 = new Vector3d(Math.Cos(A2), Math.Sin(A2), 0);
                 Vector3d dxy = pt22D - pt12D;
@@ -176,6 +178,7 @@ namespace Lotus
         /// <param name="pt3">Point 3, acts as the closed point</param>
         /// <returns></returns>
         public bool setInput(Point3d pt1, double angle1, Point3d pt3) {
+            if (!unrolled) return false;
             //Recording the initial data
             this.pt1 = pt1;
             this.pt3 = pt3;
@@ -232,7 +235,7 @@ namespace Lotus
 
             //Computing which section the point is located in. Managing the actual location of the closest point from the sample points
             int w = 0;
-            while (ccDevSrf.param[w] < u && w < ccDevSrf.param.Length) {
+            while (w < ccDevSrf.param.Length - 1 && ccDevSrf.param[w] < u) {
                 w++;
             }
             if (w > 0)
@@ -579,7 +582,7 @@ namespace Lotus
             int offset = 0;
             Line l = new Line(ccDevSrf.samplePoints3D[0 + 0], ccDevSrf.samplePoints3D[0 + ccsamples]);
             double dist_l = l.DistanceTo(pt1, false);
-            for (int i = 1; i < ccsamples; ++i) {
+            for (int i = 1; i < ccsamples - 1; ++i) {
                 l = new Line(ccDevSrf.samplePoints3D[i + ccsamples], ccDevSrf.samplePoints3D[i]);
                 if (dist_l > l.DistanceTo(pt1, false)) {
                     dist_l = l.DistanceTo(pt1, false);
@@ -668,7 +671,7 @@ namespace Lotus
                 p3pts2D[offset] = I_[0].PointA;
             }
             else {
-                p3pts2D[offset] = I_[1].PointA;
+                p3pts2D[offset] = I_[I_.Count > 1 ? 1 : 0].PointA;
             }
             pts.Add(p3pts2D[offset]);
             RhinoApp.WriteLine("computed start");

@@ -78,6 +78,7 @@ namespace Lotus
             DA.GetData(1, ref pt);
             DA.GetData(2, ref side);
             DA.GetData(3, ref numsamples);
+            if (inputSurface_wdom == null) return;
 
             // try to extract a plane
 
@@ -103,6 +104,7 @@ namespace Lotus
                     Transform xform_svg = Transform.PlaneToPlane(endPlane, startPlane);
 
 
+                    inputSurface_wdom = inputSurface_wdom.ToNurbsSurface();
                     inputSurface_wdom.Transform(xform_srf);
                     pt.Transform(xform_srf);
 

@@ -437,7 +437,7 @@ namespace Lotus.DiscrConstAngle
                         var alph1 = -foldratio * Math.Abs(a_i[0]) / lnorm + p1;
                         if (alph1 * alph1 > 1)
                         {
-                            break;
+                            return false;
                         }
                         foldvecVert = new Vector3d(alph1, Math.Sqrt(1 - alph1 * alph1), 0);
                         foldvecVertH = new Vector3d(-foldvecVert.X, foldvecVert.Y, 0);
@@ -450,7 +450,7 @@ namespace Lotus.DiscrConstAngle
                         var alph1 = foldratio * Math.Abs(a_i[0]) / lnorm + p1;
                         if (alph1 * alph1 > 1)
                         {
-                            break;
+                            return false;
                         }
                         foldvecVertH = new Vector3d(alph1, Math.Sqrt(1 - alph1 * alph1), 0);
                         foldvecVert = new Vector3d(-foldvecVertH.X, foldvecVertH.Y, 0);
@@ -661,10 +661,11 @@ namespace Lotus.DiscrConstAngle
                 var vec2 = (Vector3d)meshVertices3d[nVertices + i];
                 double tn2 = Vector3d.VectorAngle(new Vector3d(1, 0, 0), vec2 );
                 double alpha1 = Vector3d.VectorAngle((Vector3d)meshVertices[nVertices + i - 1], (Vector3d)meshVertices[nVertices + i]);
-                if (Math.Abs((Math.Cos(alpha1) - Math.Cos(tn1) * Math.Cos(tn2)) / Math.Sin(tn1) / Math.Sin(tn2)) > 1)
-                    alpha = Math.PI;
+                double cosAlpha = (Math.Cos(alpha1) - Math.Cos(tn1) * Math.Cos(tn2)) / Math.Sin(tn1) / Math.Sin(tn2);
+                if (Math.Abs(cosAlpha) > 1)
+                    alpha = cosAlpha > 0 ? 0 : Math.PI;
                 else
-                    alpha = Math.Acos((Math.Cos(alpha1) - Math.Cos(tn1) * Math.Cos(tn2)) / Math.Sin(tn1) / Math.Sin(tn2));
+                    alpha = Math.Acos(cosAlpha);
                 paramsVert[i] = -alpha + paramsVert[i - 1];
                 
             }

@@ -162,9 +162,10 @@ namespace Lotus
 
     public bool exportFoldFormat(string filepath)
     {
+      StreamWriter writer = null;
       try
       {
-        StreamWriter writer = new StreamWriter(filepath, true, Encoding.ASCII);
+        writer = new StreamWriter(filepath, false, Encoding.ASCII);
         writer.WriteLine("{");
         writer.WriteLine("\"file_spec\": 1,");
         writer.WriteLine("\"file_creator\": \"Grasshopper for Rhino\",");
@@ -213,11 +214,13 @@ namespace Lotus
       catch (Exception e)
       {
         RhinoApp.WriteLine("Exception: " + e.Message);
+        return false;
       }
       finally
       {
-        RhinoApp.WriteLine("Fold format saved to " + filepath);
+        writer?.Close();
       }
+      RhinoApp.WriteLine("Fold format saved to " + filepath);
       return true;
     }
 

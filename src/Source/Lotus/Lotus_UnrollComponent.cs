@@ -62,6 +62,7 @@ namespace Lotus
             int samplingPoints = 100;
             DA.GetData(0, ref surface);
             DA.GetData(1, ref samplingPoints);
+            if (surface == null) return;
 
             Lotus_DevelopableSurface developedSurface = new Lotus_DevelopableSurface();
 

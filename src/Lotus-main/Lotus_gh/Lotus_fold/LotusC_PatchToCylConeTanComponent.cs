@@ -90,12 +90,14 @@ namespace Lotus
             DA.GetData(4, ref isCone);
             DA.GetData(5, ref flip);
             DA.GetData(6, ref numsamples);
+            if (srf == null) return;
 
             NurbsSurface srfNurbsTrimmed = srf.ToNurbsSurface();
             var fc = new Lotus_FoldCylCone(srfNurbsTrimmed, isCone, numsamples);
             if (!fc.setInput(pt1, angle, v))
                 this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Error while setting input. Consult command line for more details.");
-            else if (!fc.computeSurfaces(flip)) return;
+            else if (!fc.computeSurfaces(flip))
+                this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Error while computing fold. Consult command line for more details.");
             else
             {
                 DA.SetDataList(0, fc.srfs3D);
