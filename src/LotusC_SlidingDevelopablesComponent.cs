@@ -101,7 +101,7 @@ namespace Lotus
 
                     Plane endPlane = new Plane(new Point3d(0, 0, 0), new Vector3d(1, 0, 0), new Vector3d(0, 1, 0));
                     Transform xform_srf = Transform.PlaneToPlane(startPlane, endPlane);
-                    Transform xform_svg = Transform.PlaneToPlane(endPlane, startPlane);
+                    Transform xform_back = Transform.PlaneToPlane(endPlane, startPlane);
 
 
                     inputSurface_wdom = inputSurface_wdom.ToNurbsSurface();
@@ -141,7 +141,7 @@ namespace Lotus
 
                             }
                             srf3D = srfFold.getsurface3D();
-                            srf3D.Transform(xform_svg);
+                            srf3D.Transform(xform_back);
                             DA.SetData(0, srf3D);
                         }
 

@@ -11,9 +11,9 @@ namespace Lotus
 
     public bool isValid()
     {
-      DateTime trialBeginning = DateTime.ParseExact("06/30/2030", "MM/dd/yyyy", CultureInfo.InvariantCulture);
+      DateTime trialEnd = DateTime.ParseExact("06/30/2030", "MM/dd/yyyy", CultureInfo.InvariantCulture);
       DateTime today = DateTime.Today;
-      if (trialBeginning < today)
+      if (trialEnd < today)
       {
         return false;
       }

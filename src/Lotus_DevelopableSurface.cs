@@ -270,14 +270,14 @@ namespace Lotus
             pts.Add(farther);
             pts.Add(pointFloor3D);
 
-            Point3d spngx_1 = samplePoints2D[idx_assumed + 1 + inc];
-            Point3d spngx_2 = samplePoints2D[idx_assumed + inc];
+            Point3d nextSample2D = samplePoints2D[idx_assumed + 1 + inc];
+            Point3d sample2D = samplePoints2D[idx_assumed + inc];
 
-            if ((spngx_2 - spngx_1).Length < 0.00000001)
+            if ((sample2D - nextSample2D).Length < 0.00000001)
             {
                 RhinoApp.WriteLine("Lotus_DevelopableSurface.setSurface() Warning: initial Position not well defined.");
             }
-            if ((spngx_2 - pointFloor3D).Length < (spngx_1 - pointFloor3D).Length)
+            if ((sample2D - pointFloor3D).Length < (nextSample2D - pointFloor3D).Length)
             {
                 if (!computeNextPosition(proj, point3D, pointFloor3D, farther, inc, idx_assumed + 1, false, 1))
                     return -1;
@@ -318,35 +318,35 @@ namespace Lotus
             }
 
             int nusamp = nsamples;
-            Point3d[] dummy;
+            Point3d[] surfacePoints;
             if (indexRein - indexRaus < nsamples)
             {
                 nusamp = indexRein + 1 - indexRaus;
                 if (isCone < 0)
                 {
-                    dummy = new Point3d[2 * nusamp];
-                    Array.Copy(samplePoints3D, indexRaus, dummy, 0, nusamp);
-                    Array.Copy(samplePoints3D, indexRaus + nsamples, dummy, nusamp, nusamp);
+                    surfacePoints = new Point3d[2 * nusamp];
+                    Array.Copy(samplePoints3D, indexRaus, surfacePoints, 0, nusamp);
+                    Array.Copy(samplePoints3D, indexRaus + nsamples, surfacePoints, nusamp, nusamp);
                 }
                 else
                 {
-                    dummy = new Point3d[nusamp];
-                    Array.Copy(samplePoints3D, indexRaus + nsamples * (1 - (int)isCone), dummy, 0, nusamp);
+                    surfacePoints = new Point3d[nusamp];
+                    Array.Copy(samplePoints3D, indexRaus + nsamples * (1 - (int)isCone), surfacePoints, 0, nusamp);
 
                 }
             }
             else
-                dummy = samplePoints3D;
+                surfacePoints = samplePoints3D;
 
             if (isCone < 0)
             {
-                srf3D = NurbsSurface.CreateThroughPoints(dummy, 2, nusamp,
+                srf3D = NurbsSurface.CreateThroughPoints(surfacePoints, 2, nusamp,
                             1, srfDegree, false, false);
                 srf3D = (NurbsSurface)srf3D.Transpose();
             }
             else
             {
-                Curve c = Curve.CreateInterpolatedCurve(dummy, srfDegree);
+                Curve c = Curve.CreateInterpolatedCurve(surfacePoints, srfDegree);
                 srf3D = (NurbsSurface)Surface.CreateExtrusionToPoint(c, samplePoints3D[idx_assumed + nsamples * (int)isCone]);
             }
             srf3D.SetDomain(0, new Interval(0, 1));

@@ -350,38 +350,38 @@ namespace Lotus
             cccontrolPoints2D = new Point3d[ccsamples];
             Point3d[] C_CC = new Point3d[2 * ccsamples];
             Point3d[] C_CC2 = new Point3d[2 * ccsamples];
-            Vector3d[] U321 = new Vector3d[ccsamples];
-            Vector3d[] J = new Vector3d[ccsamples];
-            double tl21 = 0;
-            double tlmin = 0;
-            double tl2 = 0;
-            double tl12 = 0;
-            double tl1 = 0;//Various parameters recorded to record the length of surface
+            Vector3d[] origRulingDirection = new Vector3d[ccsamples];
+            Vector3d[] origRulingDirection2D = new Vector3d[ccsamples];
+            double maxLB = 0;
+            double minLB = 0;
+            double minL = 0;
+            double maxL = 0;
+            double maximumCreaseLength = 0;//Various parameters recorded to record the length of surface
             List<int> debuglist = new List<int>();//Debug variables
-            double avglength = 0;
+            double meanRulingLength = 0;
 
             // Creating a chord vector for every point in 3D and 2D
             for (int i = 0; i < ccsamples; ++i) {
-                Vector3d SLI_ = ccDevSrf.samplePoints3D[i + ccsamples] - ccDevSrf.samplePoints3D[i];
-                Vector3d SLL = ccDevSrf.samplePoints2D[i + ccsamples] - ccDevSrf.samplePoints2D[i];
-                if (SLI_.Length < 0.0001 && i == 0) {
-                    SLI_ = ccDevSrf.samplePoints3D[1 + ccsamples] - ccDevSrf.samplePoints3D[1];
-                    SLL = ccDevSrf.samplePoints2D[1 + ccsamples] - ccDevSrf.samplePoints2D[1];
+                Vector3d ruling3D = ccDevSrf.samplePoints3D[i + ccsamples] - ccDevSrf.samplePoints3D[i];
+                Vector3d ruling2D = ccDevSrf.samplePoints2D[i + ccsamples] - ccDevSrf.samplePoints2D[i];
+                if (ruling3D.Length < 0.0001 && i == 0) {
+                    ruling3D = ccDevSrf.samplePoints3D[1 + ccsamples] - ccDevSrf.samplePoints3D[1];
+                    ruling2D = ccDevSrf.samplePoints2D[1 + ccsamples] - ccDevSrf.samplePoints2D[1];
                 }
-                if (SLI_.Length < 0.00001 && i == ccsamples - 1) {
-                    SLI_ = ccDevSrf.samplePoints3D[ccsamples - 2 + ccsamples] - ccDevSrf.samplePoints3D[ccsamples - 2];
-                    SLL = ccDevSrf.samplePoints2D[ccsamples - 2 + ccsamples] - ccDevSrf.samplePoints2D[ccsamples - 2];
+                if (ruling3D.Length < 0.00001 && i == ccsamples - 1) {
+                    ruling3D = ccDevSrf.samplePoints3D[ccsamples - 2 + ccsamples] - ccDevSrf.samplePoints3D[ccsamples - 2];
+                    ruling2D = ccDevSrf.samplePoints2D[ccsamples - 2 + ccsamples] - ccDevSrf.samplePoints2D[ccsamples - 2];
                 }
-                avglength += SLI_.Length;
-                SLI_.Unitize();
-                SLL.Unitize();
-                U321[i] = SLI_;
-                J[i] = SLL;
+                meanRulingLength += ruling3D.Length;
+                ruling3D.Unitize();
+                ruling2D.Unitize();
+                origRulingDirection[i] = ruling3D;
+                origRulingDirection2D[i] = ruling2D;
             }
-            avglength /= ccsamples;
+            meanRulingLength /= ccsamples;
 
-            tl21 = 0;
-            tlmin = 0;
+            maxLB = 0;
+            minLB = 0;
 
             Point3d[] CR_CC = new Point3d[2 * ccsamples];
             Point3d[] CR_CC2 = new Point3d[2 * ccsamples];
@@ -391,7 +391,7 @@ namespace Lotus
                 for (int j = 0; j < ccDevSrf.param.Length; ++j) {
                     Point3d B_ = ccDevSrf.samplePoints3D[j];
                     Point3d A_ = ccDevSrf.samplePoints2D[j];
-                    double detoff = (pt32D - A_) * J[j] - (pt3 - B_) * U321[j];
+                    double detoff = (pt32D - A_) * origRulingDirection2D[j] - (pt3 - B_) * origRulingDirection[j];
                     if (Math.Abs(detoff) < 1E-6) {
                         detoff = 0.00001;
                         debuglist.Add(j);
@@ -399,10 +399,10 @@ namespace Lotus
                     length[j] = 0.5 * ((pt32D - A_) * (pt32D - A_) - (pt3 - B_) * (pt3 - B_)) / detoff;
 
                     //Computing all the control points of the surface.
-                    cccontrolPoints[j] = B_ + length[j] * U321[j];
-                    cccontrolPoints2D[j] = A_ + length[j] * J[j];
-                    C_CC[ccsamples + j] = B_ + length[j] * U321[j];
-                    C_CC2[ccsamples + j] = A_ + length[j] * J[j];
+                    cccontrolPoints[j] = B_ + length[j] * origRulingDirection[j];
+                    cccontrolPoints2D[j] = A_ + length[j] * origRulingDirection2D[j];
+                    C_CC[ccsamples + j] = B_ + length[j] * origRulingDirection[j];
+                    C_CC2[ccsamples + j] = A_ + length[j] * origRulingDirection2D[j];
                     CR_CC[j] = cccontrolPoints[j];
                     CR_CC2[j] = cccontrolPoints2D[j];
                     lengthB[j] = (cccontrolPoints[j] - pt3).Length;
@@ -411,14 +411,14 @@ namespace Lotus
                         RhinoApp.WriteLine("Error: Surfaces too long.");
                         return false;
                     }
-                    if (tl21 < lengthB[j])
-                        tl21 = lengthB[j];
-                    if (length[j] < tl2)
-                        tl2 = length[j];
-                    if (length[j] > tl12)
-                        tl12 = length[j];
-                    if (length[j] > tl1 + (ccDevSrf.samplePoints3D[j + ccsamples] - ccDevSrf.samplePoints3D[j]).Length) {
-                        tl1 = length[j] - (ccDevSrf.samplePoints3D[j + ccsamples] - ccDevSrf.samplePoints3D[j]).Length;
+                    if (maxLB < lengthB[j])
+                        maxLB = lengthB[j];
+                    if (length[j] < minL)
+                        minL = length[j];
+                    if (length[j] > maxL)
+                        maxL = length[j];
+                    if (length[j] > maximumCreaseLength + (ccDevSrf.samplePoints3D[j + ccsamples] - ccDevSrf.samplePoints3D[j]).Length) {
+                        maximumCreaseLength = length[j] - (ccDevSrf.samplePoints3D[j + ccsamples] - ccDevSrf.samplePoints3D[j]).Length;
                     }
                 }
 
@@ -440,8 +440,8 @@ namespace Lotus
                         Vector3d b2_ = pt32D - cccontrolPoints2D[j];
                         b2_.Unitize();
 
-                        CR_CC[j + ccsamples] = cccontrolPoints[j] - (tl21 - lengthB[j]) * b_;
-                        CR_CC2[j + ccsamples] = cccontrolPoints2D[j] - (tl21 - lengthB[j]) * b2_;
+                        CR_CC[j + ccsamples] = cccontrolPoints[j] - (maxLB - lengthB[j]) * b_;
+                        CR_CC2[j + ccsamples] = cccontrolPoints2D[j] - (maxLB - lengthB[j]) * b2_;
                     }
                     NurbsSurface CRSrf = NurbsSurface.CreateFromPoints(CR_CC, 2, ccsamples, 1, srfDegree);
                     srfs3D.Add(CRSrf);
@@ -462,52 +462,52 @@ namespace Lotus
                 for (int j = 0; j < ccDevSrf.param.Length; ++j) {
                     Point3d B_ = ccDevSrf.samplePoints3D[j];
                     Point3d A_ = ccDevSrf.samplePoints2D[j];
-                    Vector3d U_ = U321[j];
-                    Vector3d J_ = J[j];
-                    U_.Unitize();
-                    J_.Unitize();
-                    double detoff = Vector3d.Multiply(U_, dB) - Vector3d.Multiply(J_, dB2D);
+                    Vector3d dir1 = origRulingDirection[j];
+                    Vector3d dir2 = origRulingDirection2D[j];
+                    dir1.Unitize();
+                    dir2.Unitize();
+                    double detoff = Vector3d.Multiply(dir1, dB) - Vector3d.Multiply(dir2, dB2D);
                     if (Math.Abs(detoff) < 0.00001) {
                         debuglist.Add(j);
                     }
                     length[j] = 1 / detoff * (p3dB - p32DdB - Vector3d.Multiply(new Vector3d(B_), dB) + Vector3d.Multiply(new Vector3d(A_), dB2D));
-                    lengthB[j] = -(1 / detoff * ((p3dB - Vector3d.Multiply(new Vector3d(B_), dB)) * Vector3d.Multiply(J_, dB2D)
-                                               - (p32DdB - Vector3d.Multiply(new Vector3d(A_), dB2D)) * Vector3d.Multiply(U_, dB)));
+                    lengthB[j] = -(1 / detoff * ((p3dB - Vector3d.Multiply(new Vector3d(B_), dB)) * Vector3d.Multiply(dir2, dB2D)
+                                               - (p32DdB - Vector3d.Multiply(new Vector3d(A_), dB2D)) * Vector3d.Multiply(dir1, dB)));
 
-                    if (Math.Abs(lengthB[j]) > 5 * avglength || Math.Abs(length[j]) > 5 * avglength) {
+                    if (Math.Abs(lengthB[j]) > 5 * meanRulingLength || Math.Abs(length[j]) > 5 * meanRulingLength) {
                         RhinoApp.WriteLine("Error: Surfaces too long.");
                         return false;
                     }
 
                     //Computing all the control points of the surface.
-                    cccontrolPoints[j] = B_ + length[j] * U_;
-                    cccontrolPoints2D[j] = A_ + length[j] * J_;
-                    if (tl21 < lengthB[j])
-                        tl21 = lengthB[j];
-                    if (tlmin > lengthB[j])
-                        tlmin = lengthB[j];
-                    if (length[j] < tl2)
-                        tl2 = length[j];
-                    if (length[j] > tl12)
-                        tl12 = length[j];
-                    if (length[j] > tl1 + (ccDevSrf.samplePoints3D[j + ccsamples] - ccDevSrf.samplePoints3D[j]).Length) {
-                        tl1 = length[j] - (ccDevSrf.samplePoints3D[j + ccsamples] - ccDevSrf.samplePoints3D[j]).Length;
+                    cccontrolPoints[j] = B_ + length[j] * dir1;
+                    cccontrolPoints2D[j] = A_ + length[j] * dir2;
+                    if (maxLB < lengthB[j])
+                        maxLB = lengthB[j];
+                    if (minLB > lengthB[j])
+                        minLB = lengthB[j];
+                    if (length[j] < minL)
+                        minL = length[j];
+                    if (length[j] > maxL)
+                        maxL = length[j];
+                    if (length[j] > maximumCreaseLength + (ccDevSrf.samplePoints3D[j + ccsamples] - ccDevSrf.samplePoints3D[j]).Length) {
+                        maximumCreaseLength = length[j] - (ccDevSrf.samplePoints3D[j + ccsamples] - ccDevSrf.samplePoints3D[j]).Length;
                     }
-                    C_CC[ccsamples + j] = B_ + length[j] * U_;
-                    C_CC2[ccsamples + j] = A_ + length[j] * J_;
-                    CR_CC[j] = B_ + length[j] * U_;
-                    CR_CC2[j] = A_ + length[j] * J_;
+                    C_CC[ccsamples + j] = B_ + length[j] * dir1;
+                    C_CC2[ccsamples + j] = A_ + length[j] * dir2;
+                    CR_CC[j] = B_ + length[j] * dir1;
+                    CR_CC2[j] = A_ + length[j] * dir2;
                 }
 
                 // extend the control points along the ruling direction, flipped based on the input flip
                 for (int j = 0; j < ccsamples; ++j) {
                     if (!flip) {
-                        CR_CC[j + ccsamples] = cccontrolPoints[j] + (-tlmin + lengthB[j]) * dB;
-                        CR_CC2[j + ccsamples] = cccontrolPoints2D[j] + (-tlmin + lengthB[j]) * dB2D;
+                        CR_CC[j + ccsamples] = cccontrolPoints[j] + (-minLB + lengthB[j]) * dB;
+                        CR_CC2[j + ccsamples] = cccontrolPoints2D[j] + (-minLB + lengthB[j]) * dB2D;
                     }
                     else {
-                        CR_CC[j + ccsamples] = cccontrolPoints[j] - (-tlmin + tl21 - lengthB[j]) * dB;
-                        CR_CC2[j + ccsamples] = cccontrolPoints2D[j] - (-tlmin + tl21 - lengthB[j]) * dB2D;
+                        CR_CC[j + ccsamples] = cccontrolPoints[j] - (-minLB + maxLB - lengthB[j]) * dB;
+                        CR_CC2[j + ccsamples] = cccontrolPoints2D[j] - (-minLB + maxLB - lengthB[j]) * dB2D;
                     }
                 }
                 NurbsSurface CRSrf = NurbsSurface.CreateFromPoints(CR_CC, 2, ccsamples, 1, srfDegree);
@@ -520,33 +520,33 @@ namespace Lotus
             double size_cal = 0;
             if (intoCone) {
                 for (int j = 0; j < ccsamples; ++j) {
-                    size_cal = Vector3d.Multiply(J[j], pt32D - ccDevSrf.samplePoints2D[j]) - Vector3d.Multiply(U321[j], pt3 - ccDevSrf.samplePoints3D[j]);
+                    size_cal = Vector3d.Multiply(origRulingDirection2D[j], pt32D - ccDevSrf.samplePoints2D[j]) - Vector3d.Multiply(origRulingDirection[j], pt3 - ccDevSrf.samplePoints3D[j]);
                     double lenoflines_ = (ccDevSrf.samplePoints3D[j + ccsamples] - ccDevSrf.samplePoints3D[j]).Length;
                     if (flip)
                         size_cal *= -1;
                     if (size_cal > 0) {
-                        C_CC[j] = cccontrolPoints[j] - (-tl2 + length[j]) * U321[j];
-                        C_CC2[j] = cccontrolPoints2D[j] - (-tl2 + length[j]) * J[j];
+                        C_CC[j] = cccontrolPoints[j] - (-minL + length[j]) * origRulingDirection[j];
+                        C_CC2[j] = cccontrolPoints2D[j] - (-minL + length[j]) * origRulingDirection2D[j];
                     }
                     else {
-                        C_CC[j] = cccontrolPoints[j] + (lenoflines_ + tl1 - length[j]) * U321[j];
-                        C_CC2[j] = cccontrolPoints2D[j] + (lenoflines_ + tl1 - length[j]) * J[j];
+                        C_CC[j] = cccontrolPoints[j] + (lenoflines_ + maximumCreaseLength - length[j]) * origRulingDirection[j];
+                        C_CC2[j] = cccontrolPoints2D[j] + (lenoflines_ + maximumCreaseLength - length[j]) * origRulingDirection2D[j];
                     }
                 }
             }
             else {
                 for (int j = 0; j < ccsamples; ++j) {
-                    size_cal = Vector3d.Multiply(J[j], dB2D) - Vector3d.Multiply(U321[j], dB);
+                    size_cal = Vector3d.Multiply(origRulingDirection2D[j], dB2D) - Vector3d.Multiply(origRulingDirection[j], dB);
                     double lenoflines_ = (ccDevSrf.samplePoints3D[j + ccsamples] - ccDevSrf.samplePoints3D[j]).Length;
                     if (flip)
                         size_cal *= -1;
                     if (size_cal > 0) {
-                        C_CC[j] = cccontrolPoints[j] - (-tl2 + length[j]) * U321[j];
-                        C_CC2[j] = cccontrolPoints2D[j] - (-tl2 + length[j]) * J[j];
+                        C_CC[j] = cccontrolPoints[j] - (-minL + length[j]) * origRulingDirection[j];
+                        C_CC2[j] = cccontrolPoints2D[j] - (-minL + length[j]) * origRulingDirection2D[j];
                     }
                     else {
-                        C_CC[j] = cccontrolPoints[j] + (lenoflines_ + tl1 - length[j]) * U321[j];
-                        C_CC2[j] = cccontrolPoints2D[j] + (lenoflines_ + tl1 - length[j]) * J[j];
+                        C_CC[j] = cccontrolPoints[j] + (lenoflines_ + maximumCreaseLength - length[j]) * origRulingDirection[j];
+                        C_CC2[j] = cccontrolPoints2D[j] + (lenoflines_ + maximumCreaseLength - length[j]) * origRulingDirection2D[j];
                     }
                 }
             }
@@ -732,38 +732,37 @@ namespace Lotus
             cccontrolPoints2D = new Point3d[ccsamples];
             Point3d[] C_CC = new Point3d[2 * ccsamples];
             Point3d[] C_CC2 = new Point3d[2 * ccsamples];
-            Vector3d[] U321 = new Vector3d[ccsamples];
-            Vector3d[] J = new Vector3d[ccsamples];
-            double tl21 = 0;
-            double tl13 = 0;
-            double tl2 = 0;
-            double tl12 = 0;
-            double tl1 = 0;//Various parameters recorded to record the length of surface
+            Vector3d[] origRulingDirection = new Vector3d[ccsamples];
+            Vector3d[] origRulingDirection2D = new Vector3d[ccsamples];
+            double maxLB = 0;
+            double minL = 0;
+            double maxL = 0;
+            double maximumCreaseLength = 0;//Various parameters recorded to record the length of surface
             List<int> debuglist = new List<int>();//Debug variables
-            double avglength = 0;
+            double meanRulingLength = 0;
 
             // Creating a chord vector for every point in 3D and 2D
             for (int i = 0; i < ccsamples; ++i) {
-                Vector3d SLI_ = ccDevSrf.samplePoints3D[i + ccsamples] - ccDevSrf.samplePoints3D[i];
-                Vector3d SLL = ccDevSrf.samplePoints2D[i + ccsamples] - ccDevSrf.samplePoints2D[i];
-                if (SLI_.Length < 0.0001 && i == 0) {
-                    SLI_ = ccDevSrf.samplePoints3D[1 + ccsamples] - ccDevSrf.samplePoints3D[1];
-                    SLL = ccDevSrf.samplePoints2D[1 + ccsamples] - ccDevSrf.samplePoints2D[1];
+                Vector3d ruling3D = ccDevSrf.samplePoints3D[i + ccsamples] - ccDevSrf.samplePoints3D[i];
+                Vector3d ruling2D = ccDevSrf.samplePoints2D[i + ccsamples] - ccDevSrf.samplePoints2D[i];
+                if (ruling3D.Length < 0.0001 && i == 0) {
+                    ruling3D = ccDevSrf.samplePoints3D[1 + ccsamples] - ccDevSrf.samplePoints3D[1];
+                    ruling2D = ccDevSrf.samplePoints2D[1 + ccsamples] - ccDevSrf.samplePoints2D[1];
                 }
-                if (SLI_.Length < 0.00001 && i == ccsamples - 1) {
-                    SLI_ = ccDevSrf.samplePoints3D[ccsamples - 2 + ccsamples] - ccDevSrf.samplePoints3D[ccsamples - 2];
-                    SLL = ccDevSrf.samplePoints2D[ccsamples - 2 + ccsamples] - ccDevSrf.samplePoints2D[ccsamples - 2];
+                if (ruling3D.Length < 0.00001 && i == ccsamples - 1) {
+                    ruling3D = ccDevSrf.samplePoints3D[ccsamples - 2 + ccsamples] - ccDevSrf.samplePoints3D[ccsamples - 2];
+                    ruling2D = ccDevSrf.samplePoints2D[ccsamples - 2 + ccsamples] - ccDevSrf.samplePoints2D[ccsamples - 2];
                 }
-                avglength += SLI_.Length;
-                SLI_.Unitize();
-                SLL.Unitize();
-                U321[i] = SLI_;
-                J[i] = SLL;
+                meanRulingLength += ruling3D.Length;
+                ruling3D.Unitize();
+                ruling2D.Unitize();
+                origRulingDirection[i] = ruling3D;
+                origRulingDirection2D[i] = ruling2D;
             }
-            avglength /= ccsamples;
+            meanRulingLength /= ccsamples;
 
-            tl21 = 0;
-            tl2 = 0;
+            maxLB = 0;
+            minL = 0;
 
             Point3d[] CR_CC = new Point3d[2 * ccsamples];
             Point3d[] CR_CC2 = new Point3d[2 * ccsamples];
@@ -773,14 +772,14 @@ namespace Lotus
                 Point3d B_ = ccDevSrf.samplePoints3D[j];
                 Point3d A_ = ccDevSrf.samplePoints2D[j];
                 double h = (1 - s) * ((A_ - pt12D) * (A_ - pt12D) - (B_ - pt1) * (B_ - pt1)) - 2 * ((pt32D - pt12D) * (A_ - pt12D) - (pt3 - pt1) * (B_ - pt1));
-                double detoff = (pt32D - pt12D) * J[j] - (pt3 - pt1) * U321[j] - (1 - s) * ((A_ - pt12D) * J[j] - (B_ - pt1) * U321[j]);
+                double detoff = (pt32D - pt12D) * origRulingDirection2D[j] - (pt3 - pt1) * origRulingDirection[j] - (1 - s) * ((A_ - pt12D) * origRulingDirection2D[j] - (B_ - pt1) * origRulingDirection[j]);
                 length[j] = 0.5 * h / detoff;
 
                 //Computing all the control points of the surface.
-                cccontrolPoints[j] = B_ + length[j] * U321[j];
-                cccontrolPoints2D[j] = A_ + length[j] * J[j];
-                C_CC[ccsamples + j] = B_ + length[j] * U321[j];
-                C_CC2[ccsamples + j] = A_ + length[j] * J[j];
+                cccontrolPoints[j] = B_ + length[j] * origRulingDirection[j];
+                cccontrolPoints2D[j] = A_ + length[j] * origRulingDirection2D[j];
+                C_CC[ccsamples + j] = B_ + length[j] * origRulingDirection[j];
+                C_CC2[ccsamples + j] = A_ + length[j] * origRulingDirection2D[j];
                 CR_CC[j] = cccontrolPoints[j];
                 CR_CC2[j] = cccontrolPoints2D[j];
                 lengthB[j] = (cccontrolPoints[j] - pt3).Length;
@@ -790,15 +789,15 @@ namespace Lotus
                     RhinoApp.WriteLine("Error: Surfaces too long.");
                     return false;
                 }
-                if (tl21 < lengthB[j])
-                    tl21 = lengthB[j];
-                if (length[j] < tl2) {
-                    tl2 = length[j];
+                if (maxLB < lengthB[j])
+                    maxLB = lengthB[j];
+                if (length[j] < minL) {
+                    minL = length[j];
                 }
-                if (tl12 < length[j])
-                    tl12 = length[j];
-                if (length[j] > tl1 + (ccDevSrf.samplePoints3D[j + ccsamples] - ccDevSrf.samplePoints3D[j]).Length) {
-                    tl1 = length[j] - (ccDevSrf.samplePoints3D[j + ccsamples] - ccDevSrf.samplePoints3D[j]).Length;
+                if (maxL < length[j])
+                    maxL = length[j];
+                if (length[j] > maximumCreaseLength + (ccDevSrf.samplePoints3D[j + ccsamples] - ccDevSrf.samplePoints3D[j]).Length) {
+                    maximumCreaseLength = length[j] - (ccDevSrf.samplePoints3D[j + ccsamples] - ccDevSrf.samplePoints3D[j]).Length;
                 }
             }
 
@@ -852,17 +851,17 @@ namespace Lotus
             //Computing the two end points of the surfaces
             double size_cal = 0;
             for (int j = 0; j < ccsamples; ++j) {
-                size_cal = (pt32D - pt12D) * J[j] - (pt3 - pt1) * U321[j] - (1 - s) * ((ccDevSrf.samplePoints2D[j] - pt12D) * J[j] - (ccDevSrf.samplePoints3D[j] - pt1) * U321[j]);
+                size_cal = (pt32D - pt12D) * origRulingDirection2D[j] - (pt3 - pt1) * origRulingDirection[j] - (1 - s) * ((ccDevSrf.samplePoints2D[j] - pt12D) * origRulingDirection2D[j] - (ccDevSrf.samplePoints3D[j] - pt1) * origRulingDirection[j]);
                 double lenoflines_ = (ccDevSrf.samplePoints3D[j + ccsamples] - ccDevSrf.samplePoints3D[j]).Length;
                 if (flip)
                     size_cal *= -1;
                 if (size_cal > 0) {
-                    C_CC[j] = cccontrolPoints[j] - (-tl2 + length[j]) * U321[j];
-                    C_CC2[j] = cccontrolPoints2D[j] - (-tl2 + length[j]) * J[j];
+                    C_CC[j] = cccontrolPoints[j] - (-minL + length[j]) * origRulingDirection[j];
+                    C_CC2[j] = cccontrolPoints2D[j] - (-minL + length[j]) * origRulingDirection2D[j];
                 }
                 else {
-                    C_CC[j] = cccontrolPoints[j] + (lenoflines_ + tl1 - length[j]) * U321[j];
-                    C_CC2[j] = cccontrolPoints2D[j] + (lenoflines_ + tl1 - length[j]) * J[j];
+                    C_CC[j] = cccontrolPoints[j] + (lenoflines_ + maximumCreaseLength - length[j]) * origRulingDirection[j];
+                    C_CC2[j] = cccontrolPoints2D[j] + (lenoflines_ + maximumCreaseLength - length[j]) * origRulingDirection2D[j];
                 }
             }
             creasecurve = Curve.CreateInterpolatedCurve(cccontrolPoints, srfDegree);

@@ -312,27 +312,27 @@ namespace Lotus
       meanRulingLength = 0;
       for (int i = 0; i < ccsamples; i++)
       {
-        Vector3d tmp1 = ccDevSrf.samplePoints3D[i + ccsamples] - ccDevSrf.samplePoints3D[i];
-        Vector3d tmp2 = ccDevSrf.samplePoints2D[i + ccsamples] - ccDevSrf.samplePoints2D[i];
+        Vector3d ruling3D = ccDevSrf.samplePoints3D[i + ccsamples] - ccDevSrf.samplePoints3D[i];
+        Vector3d ruling2D = ccDevSrf.samplePoints2D[i + ccsamples] - ccDevSrf.samplePoints2D[i];
 
         // If first or last ruling length is near 0, use direction of adjacent second ruling
-        if (tmp1.Length < 0.0001 && i == 0)
+        if (ruling3D.Length < 0.0001 && i == 0)
         {
-          tmp1 = ccDevSrf.samplePoints3D[1 + ccsamples] - ccDevSrf.samplePoints3D[1];
-          tmp2 = ccDevSrf.samplePoints2D[1 + ccsamples] - ccDevSrf.samplePoints2D[1];
+          ruling3D = ccDevSrf.samplePoints3D[1 + ccsamples] - ccDevSrf.samplePoints3D[1];
+          ruling2D = ccDevSrf.samplePoints2D[1 + ccsamples] - ccDevSrf.samplePoints2D[1];
         }
-        if (tmp1.Length < 0.00001 && i == ccsamples - 1)
+        if (ruling3D.Length < 0.00001 && i == ccsamples - 1)
         {
-          tmp1 = ccDevSrf.samplePoints3D[ccsamples - 2 + ccsamples] - ccDevSrf.samplePoints3D[ccsamples - 2];
-          tmp2 = ccDevSrf.samplePoints2D[ccsamples - 2 + ccsamples] - ccDevSrf.samplePoints2D[ccsamples - 2];
+          ruling3D = ccDevSrf.samplePoints3D[ccsamples - 2 + ccsamples] - ccDevSrf.samplePoints3D[ccsamples - 2];
+          ruling2D = ccDevSrf.samplePoints2D[ccsamples - 2 + ccsamples] - ccDevSrf.samplePoints2D[ccsamples - 2];
         }
 
-        meanRulingLength += tmp1.Length;
-        tmp1.Unitize();
-        tmp2.Unitize();
+        meanRulingLength += ruling3D.Length;
+        ruling3D.Unitize();
+        ruling2D.Unitize();
 
-        rulingDirectionA[i] = tmp1;
-        rulingDirectionA_2D[i] = tmp2;
+        rulingDirectionA[i] = ruling3D;
+        rulingDirectionA_2D[i] = ruling2D;
       }
       return true;
     }
@@ -506,26 +506,26 @@ namespace Lotus
 
       for (int i = 0; i < ccsamples; i++)
       {
-        Vector3d tmp1 = ccDevSrf.samplePoints3D[i + ccsamples] - ccDevSrf.samplePoints3D[i];
-        Vector3d tmp2 = ccDevSrf.samplePoints2D[i + ccsamples] - ccDevSrf.samplePoints2D[i];
+        Vector3d ruling3D = ccDevSrf.samplePoints3D[i + ccsamples] - ccDevSrf.samplePoints3D[i];
+        Vector3d ruling2D = ccDevSrf.samplePoints2D[i + ccsamples] - ccDevSrf.samplePoints2D[i];
 
         // If first or last ruling length is near 0, use direction of adjacent second ruling
-        if (tmp1.Length < 0.0001 && i == 0)
+        if (ruling3D.Length < 0.0001 && i == 0)
         {
-          tmp1 = ccDevSrf.samplePoints3D[1 + ccsamples] - ccDevSrf.samplePoints3D[1];
-          tmp2 = ccDevSrf.samplePoints2D[1 + ccsamples] - ccDevSrf.samplePoints2D[1];
+          ruling3D = ccDevSrf.samplePoints3D[1 + ccsamples] - ccDevSrf.samplePoints3D[1];
+          ruling2D = ccDevSrf.samplePoints2D[1 + ccsamples] - ccDevSrf.samplePoints2D[1];
         }
-        if (tmp1.Length < 0.00001 && i == ccsamples - 1)
+        if (ruling3D.Length < 0.00001 && i == ccsamples - 1)
         {
-          tmp1 = ccDevSrf.samplePoints3D[ccsamples - 2 + ccsamples] - ccDevSrf.samplePoints3D[ccsamples - 2];
-          tmp2 = ccDevSrf.samplePoints2D[ccsamples - 2 + ccsamples] - ccDevSrf.samplePoints2D[ccsamples - 2];
+          ruling3D = ccDevSrf.samplePoints3D[ccsamples - 2 + ccsamples] - ccDevSrf.samplePoints3D[ccsamples - 2];
+          ruling2D = ccDevSrf.samplePoints2D[ccsamples - 2 + ccsamples] - ccDevSrf.samplePoints2D[ccsamples - 2];
         }
 
-        meanRulingLength += tmp1.Length;
-        tmp1.Unitize();
-        tmp2.Unitize();
-        origRulingDirection[i] = tmp1;
-        origRulingDirection2D[i] = tmp2;
+        meanRulingLength += ruling3D.Length;
+        ruling3D.Unitize();
+        ruling2D.Unitize();
+        origRulingDirection[i] = ruling3D;
+        origRulingDirection2D[i] = ruling2D;
       }
       meanRulingLength /= this.ccsamples;
 

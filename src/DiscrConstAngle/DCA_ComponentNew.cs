@@ -915,19 +915,19 @@ namespace Lotus.DiscrConstAngle
         {
             newfocalPoints = new Point3d[ncurves + 1];
             newfocalPoints[1] = focalPoints[1];
-            var fldnglfct = foldangle;
+            var foldAngleFactor = foldangle;
             if (!parcase)
             {
-                if (Math.Abs(e_i[0]) > 1) fldnglfct = 1.0/foldangle;
+                if (Math.Abs(e_i[0]) > 1) foldAngleFactor = 1.0/foldangle;
 
-                newfocalPoints[0] = (Point3d)(fldnglfct*(focalPoints[0] - focalPoints[1]));
+                newfocalPoints[0] = (Point3d)(foldAngleFactor*(focalPoints[0] - focalPoints[1]));
 
                 for (var j = 2; j < ncurves + 1; j++)
                 {
-                    fldnglfct = foldangle;
-                    if (Math.Abs(e_i[j - 1]) > 1) fldnglfct = 1.0/foldangle;
+                    foldAngleFactor = foldangle;
+                    if (Math.Abs(e_i[j - 1]) > 1) foldAngleFactor = 1.0/foldangle;
 
-                    newfocalPoints[j] = newfocalPoints[j - 1] + fldnglfct*(focalPoints[j] - focalPoints[j - 1]);
+                    newfocalPoints[j] = newfocalPoints[j - 1] + foldAngleFactor*(focalPoints[j] - focalPoints[j - 1]);
                 }
             }
             else
