@@ -92,8 +92,7 @@ namespace Lotus
             DA.GetData(6, ref numsamples);
             if (srf == null) return;
 
-            NurbsSurface srfNurbsTrimmed = srf.ToNurbsSurface();
-            var fc = new Lotus_FoldCylCone(srfNurbsTrimmed, isCone, numsamples);
+            var fc = new Lotus_FoldCylCone(srf.ToNurbsSurface(), isCone, numsamples);
             if (!fc.setInput(pt1, angle, v))
                 this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Error while setting input. Consult command line for more details.");
             else if (!fc.computeSurfaces(flip))

@@ -211,8 +211,6 @@ namespace Lotus
             }
 
             //get closest point and according isoparam
-            nsamples = insamples;
-
             nsamples = sample(true, insamples);
 
             samplePoints3D = new Point3d[2 * nsamples];
@@ -373,8 +371,8 @@ namespace Lotus
             {
                 for (int i = 0; i < nsamples; i++)
                 {
-                    double u = (double)i / (double)(nsamples - 1) * (inputSrf.Domain(0).Max) +
-                        (double)(1 - (double)i / (double)(nsamples - 1)) * (inputSrf.Domain(0).Min);
+                    double u = (double)i / (nsamples - 1) * inputSrf.Domain(0).Max +
+                        (1 - (double)i / (nsamples - 1)) * inputSrf.Domain(0).Min;
                     param[i] = u;
                     pa[i] = inputSrf.PointAt(u, 0);
                     pa[i + nsamples] = inputSrf.PointAt(u, 1);

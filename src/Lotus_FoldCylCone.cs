@@ -120,8 +120,7 @@ namespace Lotus
                 }
 
                 //Choose the correct intersection
-                Vector3d AX = new Vector3d();
-                AX = pt22D - pt12D;
+                Vector3d AX = pt22D - pt12D;
                 AX.Rotate(Math.PI / 2, new Vector3d(0, 0, 1));
                 if (Vector3d.Multiply(AX, IP1 - pt12D) > 0) {
                     pt32D = IP1;
@@ -265,7 +264,6 @@ namespace Lotus
                 tanDir.Unitize();
 
                 //Computing the 2D tangent direction using similar technique.
-                (uv_01 - uv_00).Unitize();
                 Vector3d tangentDir2 = dist_l2 / (dist_l1 + dist_l2) * ccDevSrf.samplePoints2D[w] + dist_l1 / (dist_l1 + dist_l2) * ccDevSrf.samplePoints2D[w + 1]
                     - (dist_l2 / (dist_l1 + dist_l2) * ccDevSrf.samplePoints2D[ccsamples + w] + dist_l1 / (dist_l1 + dist_l2) * ccDevSrf.samplePoints2D[ccsamples + w + 1]);
                 tangentDir2.Z = 0;//no z-component!
@@ -580,7 +578,7 @@ namespace Lotus
 
             //Regression sample. Compute the distance of the specific end points to p3. 
             int offset = 0;
-            Line l = new Line(ccDevSrf.samplePoints3D[0 + 0], ccDevSrf.samplePoints3D[0 + ccsamples]);
+            Line l = new Line(ccDevSrf.samplePoints3D[0], ccDevSrf.samplePoints3D[ccsamples]);
             double dist_l = l.DistanceTo(pt1, false);
             for (int i = 1; i < ccsamples - 1; ++i) {
                 l = new Line(ccDevSrf.samplePoints3D[i + ccsamples], ccDevSrf.samplePoints3D[i]);
@@ -738,7 +736,6 @@ namespace Lotus
             double minL = 0;
             double maxL = 0;
             double maximumCreaseLength = 0;//Various parameters recorded to record the length of surface
-            List<int> debuglist = new List<int>();//Debug variables
             double meanRulingLength = 0;
 
             // Creating a chord vector for every point in 3D and 2D
@@ -808,12 +805,6 @@ namespace Lotus
             if (!flip) {
                 for (int j = 0; j < ccsamples; ++j) {
 
-                    // create normalized vector in both 3D and 2D
-                    Vector3d b_ = pt3 - cccontrolPoints[j];
-                    b_.Unitize();
-                    Vector3d b2_ = pt32D - cccontrolPoints2D[j];
-                    b2_.Unitize();
-
                     // computing the control points based on existing control points
                     // formed by a combination of rotation and movement on p1
                     // flip the surface to get the opposite surface based on the input flip
@@ -828,12 +819,6 @@ namespace Lotus
             }
             else {
                 for (int j = 0; j < ccsamples; ++j) {
-
-                    // create normalized vector in both 3D and 2D
-                    Vector3d b_ = pt3 - cccontrolPoints[j];
-                    b_.Unitize();
-                    Vector3d b2_ = pt32D - cccontrolPoints2D[j];
-                    b2_.Unitize();
 
                     // computing the control points based on existing control points
                     // formed by a combination of rotation and movement on p1

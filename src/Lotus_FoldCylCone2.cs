@@ -146,7 +146,7 @@ namespace Lotus
       else  // INTO CYLINDERS 
       {
         dB = pt3 - pt1; dB.Unitize();
-        double d3 = ((pt3 - pt1)).Length;
+        double d3 = (pt3 - pt1).Length;
         double d21 = Vector3d.Multiply(dB, (pt3 - pt2));
 
         double root = Vector3d.Multiply(pt12D - pt22D, (pt12D - pt22D)) - (d3 - d21) * (d3 - d21);
@@ -264,7 +264,6 @@ namespace Lotus
 
 
         // Flat using top right edge
-        (imax - imin).Unitize();
 
         Vector3d tmpDirFlat = dist1 / (dist0 + dist1) * ccDevSrf.samplePoints2D[i] + dist0 / (dist0 + dist1) * ccDevSrf.samplePoints2D[i + 1]
           - (dist1 / (dist0 + dist1) * ccDevSrf.samplePoints2D[i + ccsamples] + dist0 / (dist0 + dist1) * ccDevSrf.samplePoints2D[i + 1 + ccsamples]);
@@ -361,7 +360,7 @@ namespace Lotus
       int[] idx_breaks = new int[nCylCone + 1];
       for (int i = 0; i < nCylCone; i++)
       {
-        idx_breaks[i] = (int)i * (int)Math.Floor((double)ccsamples / (double)nCylCone);
+        idx_breaks[i] = i * (ccsamples / nCylCone);
       }
       idx_breaks[nCylCone] = ccsamples - 1;
 
@@ -569,8 +568,8 @@ namespace Lotus
 
           pnts3D[ccsamples + i] = curr + this.length[i] * origRulingDirection[i];
           pnts2D[ccsamples + i] = curr2D + this.length[i] * origRulingDirection2D[i];
-          pnts3D_orig[i] = (Point3d)cccontrolPoints[i];
-          pnts2D_orig[i] = (Point3d)cccontrolPoints2D[i];
+          pnts3D_orig[i] = cccontrolPoints[i];
+          pnts2D_orig[i] = cccontrolPoints2D[i];
 
           this.lengthB[i] = (this.cccontrolPoints[i] - this.pt3).Length;
           if (this.lengthB[i] > (curr - this.pt3).Length && (curr - cccontrolPoints[i]).Length > (cccontrolPoints[i] - this.pt3).Length)
@@ -609,8 +608,8 @@ namespace Lotus
             Vector3d dLine2D = this.pt32D - cccontrolPoints2D[i];
             dLine2D.Unitize();
 
-            pnts3D_orig[i + ccsamples] = (Point3d)cccontrolPoints[i] - (maxLB - this.lengthB[i]) * dLine3D;
-            pnts2D_orig[i + ccsamples] = (Point3d)cccontrolPoints2D[i] - (maxLB - lengthB[i]) * dLine2D;
+            pnts3D_orig[i + ccsamples] = cccontrolPoints[i] - (maxLB - this.lengthB[i]) * dLine3D;
+            pnts2D_orig[i + ccsamples] = cccontrolPoints2D[i] - (maxLB - lengthB[i]) * dLine2D;
           }
           NurbsSurface nurbs_Srf1 = NurbsSurface.CreateFromPoints(pnts3D_orig, 2, ccsamples, 1, this.srfDegree); this.srfs3D.Add(nurbs_Srf1);
           NurbsSurface nurbs_Srf2 = NurbsSurface.CreateFromPoints(pnts2D_orig, 2, ccsamples, 1, this.srfDegree); this.srfs2D.Add(nurbs_Srf2);
@@ -679,13 +678,13 @@ namespace Lotus
         {
           if (!flip)
           {
-            pnts3D_orig[i + ccsamples] = (Point3d)cccontrolPoints[i] + (-minLB + lengthB[i]) * this.dB;
-            pnts2D_orig[i + ccsamples] = (Point3d)cccontrolPoints2D[i] + (-minLB + lengthB[i]) * this.dB2D;
+            pnts3D_orig[i + ccsamples] = cccontrolPoints[i] + (-minLB + lengthB[i]) * this.dB;
+            pnts2D_orig[i + ccsamples] = cccontrolPoints2D[i] + (-minLB + lengthB[i]) * this.dB2D;
           }
           else
           {
-            pnts3D_orig[i + ccsamples] = (Point3d)cccontrolPoints[i] - (-minLB + maxLB - lengthB[i]) * this.dB;
-            pnts2D_orig[i + ccsamples] = (Point3d)cccontrolPoints2D[i] - (-minLB + maxLB - lengthB[i]) * this.dB2D;
+            pnts3D_orig[i + ccsamples] = cccontrolPoints[i] - (-minLB + maxLB - lengthB[i]) * this.dB;
+            pnts2D_orig[i + ccsamples] = cccontrolPoints2D[i] - (-minLB + maxLB - lengthB[i]) * this.dB2D;
           }
         }
 

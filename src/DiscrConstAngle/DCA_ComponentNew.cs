@@ -27,7 +27,6 @@ namespace Lotus.DiscrConstAngle
         private List<int> c_e;
         private List<double> c_a;
         private List<double> param;
-        private double maxparam;
 
         private int nsamples;
         private double e;
@@ -139,16 +138,6 @@ namespace Lotus.DiscrConstAngle
             ncurves = Math.Max(c_e.Count, c_a.Count);
             if (c_e.Count < ncurves) c_e.AddRange(Enumerable.Repeat(1, ncurves - c_e.Count).ToArray());
             if (c_a.Count < ncurves) c_a.AddRange(Enumerable.Repeat(1.5, ncurves - c_a.Count).ToArray());
-
-            int datalength;
-            if (isInscribed)
-            {
-                datalength= param.Count;
-            }
-            else
-            {
-                datalength = param.Count + 1;
-            }
 
             prepareInfosConics(e,a);
             prepareVertices();
@@ -312,7 +301,7 @@ namespace Lotus.DiscrConstAngle
 
                         double t1;
                         double t2;
-                        var x1 = Intersection.LineLine(line1, line2, out t1, out t2);
+                        Intersection.LineLine(line1, line2, out t1, out t2);
                         meshVertices[j * nVertices + 1 + i] = line1.PointAt(t1);
                     }
                 }
@@ -411,7 +400,6 @@ namespace Lotus.DiscrConstAngle
             }
 
             meshVertices3d = new Point3d[meshVertices.Length];
-            var xyplane = new Plane(new Point3d(0,0,0),new Vector3d(1,0,0),new Vector3d(0,1,0));
 
 
             double[] paramsVert;
@@ -706,7 +694,6 @@ namespace Lotus.DiscrConstAngle
 
             paramall = new double[nsamples*(ncurves + 2)];
 
-            var xyplane = new Plane(new Point3d(0, 0, 0), new Vector3d(1, 0, 0), new Vector3d(0, 1, 0));
 
             e_i[0] = e;
             a_i[0] = a;

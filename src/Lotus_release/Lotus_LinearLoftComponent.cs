@@ -119,8 +119,7 @@ namespace Lotus_release
 
                         if (!Point3d.ArePointsCoplanar(QuadCoords, 0.00001))
                         {
-                            string msg = "Quad " + s + " is not coplanar.";
-                            this.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, msg);
+                            this.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Quad " + s + " is not coplanar.");
                         }
 
                         Vector3d vEdge = Vector3d.CrossProduct(s2 - s1, s3 - s1);
@@ -133,8 +132,7 @@ namespace Lotus_release
 
                         if (rec1 * rec2 < -0.000001)
                         {
-                            string msg = "Quad " + s + " is not well-aligned. Try reversing the second curve.";
-                            this.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, msg);
+                            this.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Quad " + s + " is not well-aligned. Try reversing the second curve.");
                         }
                     }
 
