@@ -7,12 +7,12 @@ using Lotus_release;
 using Rhino.Geometry;
 using Xunit;
 using static Lotus.Tests.Host;
-using static Lotus.Tests.JobTests;
+using static Lotus.Tests.ComponentTests;
 
 namespace Lotus.Tests
 {
-    // The rules, branches and error paths that the jobs rest on.
-    public class RuleTests
+    // The branches and error paths of the components and the folding classes.
+    public class SpecialCaseTests
     {
         [Fact]
         public void LinearLoft_TwoSinglePointsAreAnError()

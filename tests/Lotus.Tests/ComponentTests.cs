@@ -12,8 +12,8 @@ using static Lotus.Tests.Host;
 
 namespace Lotus.Tests
 {
-    // One test a job: each solves a component as the host does and checks the computed result.
-    public class JobTests
+    // Each test solves a component as the host does, or folds from a script, and checks the computed result.
+    public class ComponentTests
     {
         internal static readonly NurbsSurface patch = Patch(false);
         internal static readonly Point3d p1 = patch.PointAt(0.5, 2), p2 = patch.PointAt(0.5, 4.5), v = new Point3d(2, 1, 3);
