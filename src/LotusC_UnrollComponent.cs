@@ -77,12 +77,11 @@ namespace Lotus
             DA.SetData(0, unrolled_surf);
         }
 
-        protected override System.Drawing.Bitmap Icon => Properties.Resources.unfoldin_small;
-
         /// <summary>
         /// Provides an Icon for every component that will be visible in the User Interface.
         /// Icons need to be 24x24 pixels.
         /// </summary>
+        protected override System.Drawing.Bitmap Icon => Properties.Resources.unfoldin_small;
 
         /// <summary>
         /// Each component must have a unique Guid to identify it. 

@@ -208,8 +208,6 @@ namespace Lotus
         writer.WriteLine("]");
 
         writer.WriteLine("}");
-
-        writer.Close();
       }
       catch (Exception e)
       {
