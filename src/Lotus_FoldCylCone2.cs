@@ -495,37 +495,17 @@ namespace Lotus
       this.cccontrolPoints2D = new Point3d[ccsamples];
       Point3d[] pnts3D = new Point3d[2 * ccsamples];
       Point3d[] pnts2D = new Point3d[2 * ccsamples];
-      Vector3d[] origRulingDirection = new Vector3d[ccsamples];
-      Vector3d[] origRulingDirection2D = new Vector3d[ccsamples];
+      this.rulingDirectionA = new Vector3d[ccsamples];
+      this.rulingDirectionA_2D = new Vector3d[ccsamples];
+      Vector3d[] origRulingDirection = rulingDirectionA;
+      Vector3d[] origRulingDirection2D = rulingDirectionA_2D;
 
       // Compute rulings of original 
       double meanRulingLength = 0; double minLB = 0.0;
       double maxL = 0; double minL = 0;
       double maxLB = 0;
 
-      for (int i = 0; i < ccsamples; i++)
-      {
-        Vector3d ruling3D = ccDevSrf.samplePoints3D[i + ccsamples] - ccDevSrf.samplePoints3D[i];
-        Vector3d ruling2D = ccDevSrf.samplePoints2D[i + ccsamples] - ccDevSrf.samplePoints2D[i];
-
-        // If first or last ruling length is near 0, use direction of adjacent second ruling
-        if (ruling3D.Length < 0.0001 && i == 0)
-        {
-          ruling3D = ccDevSrf.samplePoints3D[1 + ccsamples] - ccDevSrf.samplePoints3D[1];
-          ruling2D = ccDevSrf.samplePoints2D[1 + ccsamples] - ccDevSrf.samplePoints2D[1];
-        }
-        if (ruling3D.Length < 0.00001 && i == ccsamples - 1)
-        {
-          ruling3D = ccDevSrf.samplePoints3D[ccsamples - 2 + ccsamples] - ccDevSrf.samplePoints3D[ccsamples - 2];
-          ruling2D = ccDevSrf.samplePoints2D[ccsamples - 2 + ccsamples] - ccDevSrf.samplePoints2D[ccsamples - 2];
-        }
-
-        meanRulingLength += ruling3D.Length;
-        ruling3D.Unitize();
-        ruling2D.Unitize();
-        origRulingDirection[i] = ruling3D;
-        origRulingDirection2D[i] = ruling2D;
-      }
+      computeRulings(out meanRulingLength);
       meanRulingLength /= this.ccsamples;
 
 
